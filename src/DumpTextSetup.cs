@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using Parser;
+using static NewDiagTool.Parser;
 
 
 namespace NewDiagTool

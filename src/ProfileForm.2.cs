@@ -429,13 +429,13 @@ namespace NewDiagTool
                             // An EAP type above 0x0f is read from its high nibble, so 0x20 gives
                             // index 1; a plain 2 also gives index 1.
                             if (PrintConfig.WiFiEapType > 0x0f) {
-                                process_data("ComboBoxEAPType", ((PrintConfig.WiFiEapType >> 4) - 1).ToString());
+                                process_data("cbxWiFiEapType", ((PrintConfig.WiFiEapType >> 4) - 1).ToString());
                             } else {
-                                process_data("ComboBoxEAPType", (PrintConfig.WiFiEapType - 1).ToString());
+                                process_data("cbxWiFiEapType", (PrintConfig.WiFiEapType - 1).ToString());
                             }
 
-                            process_data("EditUsername", PrintConfig.WiFiUsername);
-                            process_data("EditPassword", PrintConfig.WiFiPasswd);
+                            process_data("edtWiFiUsername", PrintConfig.WiFiUsername);
+                            process_data("edtWiFiPasswd", PrintConfig.WiFiPasswd);
                         }
                     }
 
