@@ -255,8 +255,7 @@ namespace NewDiagTool
 
         /// <summary>
         /// The request line, then data's fields as Field=Value, then END. Flags and the dialogs'
-        /// bool results are not sent; of a _PrinterConfig only what the printer reported and takes,
-        /// the wireless (WiFi*) fields for tab "W", the others for any other tab.
+        /// bool results are not sent, and of a _PrinterConfig only what taken allows.
         /// </summary>
         public static string WriteRequest(string command, object data, string tab)
         {
@@ -264,15 +263,25 @@ namespace NewDiagTool
             foreach (FieldInfo field in data == null ? new FieldInfo[0] : data.GetType().GetFields())
             {
                 object value = field.GetValue(data);
-                FieldInfo flag = data.GetType().GetField(field.Name + "Flag");
-                if (value == null || value is bool || field.Name.EndsWith("Flag") || (flag != null && (int)flag.GetValue(data) != 1) ||
-                    (data is _PrinterConfig && (Array.IndexOf(read_only, field.Name) >= 0 || field.Name.StartsWith("WiFi") != (tab == "W"))))
+                if (value == null || value is bool || field.Name.EndsWith("Flag") || (data is _PrinterConfig && !taken((_PrinterConfig)data, field, value, tab)))
                 {
                     continue;
                 }
                 request.Append(field.Name + "=" + Convert.ToString(value, CultureInfo.InvariantCulture) + "\n");
             }
             return request.Append("END\n").ToString();
+        }
+
+        /// <summary>
+        /// A setting goes when the printer reported it (its flag is 1; without a flag, it is not
+        /// 0), takes it back, and belongs to the tab's group: the wireless (WiFi*) fields for "W",
+        /// the others for any other tab.
+        /// </summary>
+        static bool taken(_PrinterConfig config, FieldInfo field, object value, string tab)
+        {
+            FieldInfo flag = typeof(_PrinterConfig).GetField(field.Name + "Flag");
+            return (flag != null ? (int)flag.GetValue(config) == 1 : !value.Equals(0)) && Array.IndexOf(read_only, field.Name) < 0 &&
+                field.Name.StartsWith("WiFi") == (tab == "W");
         }
 
         /// <summary>

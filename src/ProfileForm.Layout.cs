@@ -168,7 +168,7 @@ namespace NewDiagTool
             tabControl1.Selecting += (sender, e) => e.Cancel = b_tab_cant_switch;
             tabControl1.Selected += (sender, e) => tab_sel = e.TabPage.Name;
 
-            ComboPrinter = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(8, 8), Width = 250 };
+            ComboPrinter = new ComboBox { Name = "ComboPrinter", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(8, 8), Width = 250 };
             ComboPrinter.Items.Add(Globol.str_all);
             foreach (DictionaryEntry printer in all_printers)
             {

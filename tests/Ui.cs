@@ -5,8 +5,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace NewDiagTool.Tests
 {
     /// <summary>
@@ -41,20 +39,20 @@ namespace NewDiagTool.Tests
         }
 
         /// <summary>
-        /// Runs act on the first open window of type T (a dialog or a message box) once the
-        /// modal loop that shows it is running.
+        /// Runs act on the first open window that which picks (a dialog or a message box) once
+        /// the modal loop that shows it is running.
         /// </summary>
-        public static void WhenShown<T>(Action<T> act) where T : Form
+        public static void WhenShown(Func<Form, bool> which, Action<Form> act)
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is T && form.Visible)
+                    if (which(form) && form.Visible)
                     {
                         timer.Stop();
-                        act((T)form);
+                        act(form);
                         return;
                     }
                 }
