@@ -12,6 +12,10 @@ namespace NewDiagTool.Tests
     {
         static bool DrawnOn(Control panel)
         {
+            // Mono draws what SelectFont draws on the panel's CreateGraphics when that Graphics,
+            // which SelectFont does not dispose, is collected.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             using (Bitmap shot = new Bitmap(panel.Width, panel.Height))
             {
                 using (Graphics g = Graphics.FromImage(shot))
@@ -44,18 +48,20 @@ namespace NewDiagTool.Tests
                 form.Show();
                 int listed = 0;
                 string selected = null;
+                bool drawn = false;
                 Ui.WhenShown(f => f is SelectFont, dialog =>
                 {
                     ListView list = Ui.Find<ListView>(dialog, "FontListView");
                     listed = list.Items.Count;
                     list.Items.Cast<ListViewItem>().First(item => item.Text == "DEJAVUSANS.TTF").Selected = true;
                     selected = ((SelectFont)dialog).fileName;
-                    Ui.Until(() => DrawnOn(Ui.Find<Panel>(dialog, "FontViewPanel")));
+                    drawn = Ui.Wait(() => DrawnOn(Ui.Find<Panel>(dialog, "FontViewPanel")));
                     Ui.Call(dialog, "FontListView_DoubleClick", null, EventArgs.Empty);
                 });
                 form.ButtonSelectFont.PerformClick();
                 Assert.Equal(fonts, listed);
                 Assert.Equal("C:\\Windows\\Fonts\\DEJAVUSANS.TTF", selected);
+                Assert.True(drawn);
                 Assert.Equal(selected, form.LabelStatus.Text);
             }
         }

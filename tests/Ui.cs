@@ -27,7 +27,7 @@ namespace NewDiagTool.Tests
             return (T)parent.Controls.Find(name, true)[0];
         }
 
-        public static void Until(Func<bool> done)
+        public static bool Wait(Func<bool> done)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!done() && watch.Elapsed.TotalSeconds < 30)
@@ -35,7 +35,12 @@ namespace NewDiagTool.Tests
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
-            Assert.True(done());
+            return done();
+        }
+
+        public static void Until(Func<bool> done)
+        {
+            Assert.True(Wait(done));
         }
 
         /// <summary>
