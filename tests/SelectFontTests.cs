@@ -53,6 +53,9 @@ namespace NewDiagTool.Tests
                 {
                     ListView list = Ui.Find<ListView>(dialog, "FontListView");
                     listed = list.Items.Count;
+                    // The dialog is drawn once before the preview, which its first paint would clear.
+                    Stopwatch shown = Stopwatch.StartNew();
+                    Ui.Wait(() => shown.ElapsedMilliseconds > 500);
                     list.Items.Cast<ListViewItem>().First(item => item.Text == "DEJAVUSANS.TTF").Selected = true;
                     selected = ((SelectFont)dialog).fileName;
                     drawn = Ui.Wait(() => DrawnOn(Ui.Find<Panel>(dialog, "FontViewPanel")));
