@@ -143,7 +143,7 @@ namespace NewDiagTool
                 Discovery_Data dd = new Discovery_Data { row_data = new string[] { port, port }, _interface = Globol.interface_usb };
                 try
                 {
-                    dd.row_data = Parser.ParseDiscovery(Parser.SendRequest(dd, "DISCOVER\nEND\n"));
+                    dd.row_data = Parser.ParseDiscovery(Parser.SendRequest(dd, Parser.WriteRequest("DISCOVER", null, null)));
                     dd.row_data[1] = port;
                     dd.version = dd.row_data[4];
                     found.Add(dd);

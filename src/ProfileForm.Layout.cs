@@ -332,7 +332,7 @@ namespace NewDiagTool
             string error = null;
             try
             {
-                Parser._PrinterConfig config = Parser.ParsePrinterConfig(Parser.SendRequest(dd, "GETCONFIG\nEND\n"));
+                Parser._PrinterConfig config = Parser.ParsePrinterConfig(Parser.SendRequest(dd, Parser.WriteRequest("GETCONFIG", null, null)));
                 Invoke((MethodInvoker)delegate
                 {
                     put_param_into_textbox(config, dd.row_data[1]);
