@@ -2,6 +2,7 @@
  * Mapped off Windows by the dllmap in src/App.config. It does the real I/O on the file or
  * terminal the port name names, and every call completes at once, as a Windows port does that
  * has its data ready: a read waits up to 3 seconds for data, then reports what it got. */
+#include <errno.h>
 #include <fcntl.h>
 #include <poll.h>
 #include <stdint.h>
@@ -46,14 +47,22 @@ intptr_t CreateEvent(void *security, int manual_reset, int initial_state, const 
 int ReadFile(intptr_t handle, unsigned char *buffer, uint32_t length, uint32_t *read_count, void *overlapped)
 {
     struct pollfd ready = { handle, POLLIN, 0 };
-    ssize_t n = poll(&ready, 1, 3000) > 0 ? read(handle, buffer, length) : 0;
+    int polled;
+    ssize_t n;
+    /* Mono signals its threads for the collector; a wait cut short that way is made again. */
+    while ((polled = poll(&ready, 1, 3000)) < 0 && errno == EINTR)
+        ;
+    while ((n = polled > 0 ? read(handle, buffer, length) : 0) < 0 && errno == EINTR)
+        ;
     *read_count = n > 0 ? n : 0;
     return 1;
 }
 
 int WriteFile(intptr_t handle, const unsigned char *buffer, uint32_t length, uint32_t *written, void *overlapped)
 {
-    ssize_t n = write(handle, buffer, length);
+    ssize_t n;
+    while ((n = write(handle, buffer, length)) < 0 && errno == EINTR)
+        ;
     *written = n > 0 ? n : 0;
     return n == length;
 }
