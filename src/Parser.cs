@@ -188,7 +188,7 @@ namespace NewDiagTool
 
             public int d_Heat, d_HeatFlag;
             public double d_PrintSpeed;
-            public int d_PrintSpeedFlag, d_LabelWidth, d_LabelWidthFlag, d_PresentSensor, d_PresentSensorFlag, d_CutterEquipped;
+            public int d_PrintSpeedFlag, d_LabelWidth, d_LabelWidthFlag, d_PresentSensor, d_PresentSensorFlag, d_CutterEquipped, d_CutterEquippedFlag;
             public int d_ControlCodes, d_ControlCodesFlag, d_ColumnOffset, d_ColumnOffsetFlag, d_RowOffset, d_RowOffsetFlag;
 
             public int BaudRate, BaudRateFlag, DataBit, DataBitFlag, Parity, ParityFlag, StopBit, StopBitFlag;

@@ -307,7 +307,7 @@ namespace NewDiagTool
 			}
 
 			//d_cutter_equipped
-			if (PrintConfig.d_PresentSensorFlag == 1) {
+			if (PrintConfig.d_CutterEquippedFlag == 1) {
 				process_data("ComboBoxCutterEquippedD", (PrintConfig.d_CutterEquipped - 1).ToString());
 			}
 

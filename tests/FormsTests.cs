@@ -113,10 +113,11 @@ namespace NewDiagTool.Tests
                 Parser._PrinterConfig config = new Parser._PrinterConfig
                 {
                     PrintOut = 5, PrintOutFlag = 1, DensityBaseFlag = 1, PaperWidth = 812, PaperWidthFlag = 1,
-                    IsWiFi = 3, Edition = 108
+                    IsWiFi = 3, Edition = 108, d_CutterEquipped = 2, d_CutterEquippedFlag = 1
                 };
                 Ui.Call(form, "put_param_into_textbox", config, "00:1B:82:00:00:09");
                 Assert.Equal(4, Ui.Find<ComboBox>(form, "ComboBoxPrintOut").SelectedIndex);
+                Assert.Equal(1, Ui.Find<ComboBox>(form, "ComboBoxCutterEquippedD").SelectedIndex);
                 Assert.Equal("812", Ui.Find<TextBox>(form, "EditWidth").Text);
                 Assert.False(Ui.Find<TextBox>(form, "EditDensityBase").Visible);
                 Assert.False(Ui.Find<TextBox>(form, "EditWiFiSSID").Enabled);
