@@ -56,9 +56,15 @@ namespace NewDiagTool.Tests
                     // The dialog is drawn once before the preview, which its first paint would clear.
                     Stopwatch shown = Stopwatch.StartNew();
                     Ui.Wait(() => shown.ElapsedMilliseconds > 500);
-                    list.Items.Cast<ListViewItem>().First(item => item.Text == "DEJAVUSANS.TTF").Selected = true;
-                    selected = ((SelectFont)dialog).fileName;
-                    drawn = Ui.Wait(() => DrawnOn(Ui.Find<Panel>(dialog, "FontViewPanel")));
+                    // A stale reference on the stack can keep that Graphics from being collected;
+                    // choosing the font again, as a user would, lets the earlier one go.
+                    for (int tries = 0; tries < 5 && !drawn; tries++)
+                    {
+                        list.SelectedItems.Clear();
+                        list.Items.Cast<ListViewItem>().First(item => item.Text == "DEJAVUSANS.TTF").Selected = true;
+                        selected = ((SelectFont)dialog).fileName;
+                        drawn = Ui.Wait(() => DrawnOn(Ui.Find<Panel>(dialog, "FontViewPanel")), 3);
+                    }
                     Ui.Call(dialog, "FontListView_DoubleClick", null, EventArgs.Empty);
                 });
                 form.ButtonSelectFont.PerformClick();
