@@ -48,21 +48,17 @@ int ReadFile(intptr_t handle, unsigned char *buffer, uint32_t length, uint32_t *
 {
     struct pollfd ready = { handle, POLLIN, 0 };
     int polled;
-    ssize_t n;
     /* Mono signals its threads for the collector; a wait cut short that way is made again. */
     while ((polled = poll(&ready, 1, 3000)) < 0 && errno == EINTR)
         ;
-    while ((n = polled > 0 ? read(handle, buffer, length) : 0) < 0 && errno == EINTR)
-        ;
+    ssize_t n = polled > 0 ? read(handle, buffer, length) : 0;
     *read_count = n > 0 ? n : 0;
     return 1;
 }
 
 int WriteFile(intptr_t handle, const unsigned char *buffer, uint32_t length, uint32_t *written, void *overlapped)
 {
-    ssize_t n;
-    while ((n = write(handle, buffer, length)) < 0 && errno == EINTR)
-        ;
+    ssize_t n = write(handle, buffer, length);
     *written = n > 0 ? n : 0;
     return n == length;
 }
