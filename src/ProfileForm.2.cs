@@ -439,7 +439,10 @@ namespace NewDiagTool
                         }
                     }
 
-					process_data("ComboBoxWiFiEncryption", (PrintConfig.WiFiEncryption - 1).ToString());
+					// WPA2-Enterprise (6) before edition 108 stays cleared, as set above.
+					if (PrintConfig.WiFiEncryption != 6 || PrintConfig.Edition >= 108) {
+						process_data("ComboBoxWiFiEncryption", (PrintConfig.WiFiEncryption - 1).ToString());
+					}
 					// The handler is called directly with null arguments so that controls
 					// depending on the encryption choice follow the index just set.
 					ComboBoxWiFiEncryption_SelectedIndexChanged(null, null);

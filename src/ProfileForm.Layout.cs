@@ -241,9 +241,8 @@ namespace NewDiagTool
         }
 
         /// <summary>
-        /// A combo box takes the value as its SelectedIndex (-1, or an entry it lacks, clears it),
-        /// for instance WPA2-Enterprise once process_remove_combobox_data took it out; a text box shows the
-        /// value, or of "mac" + Globol.data_separ + n only n.
+        /// A combo box takes the value as its SelectedIndex (-1, or an entry it lacks, clears it); a
+        /// text box shows the value, or of "mac" + Globol.data_separ + n only n.
         /// </summary>
         private void process_data(string name, string value)
         {
