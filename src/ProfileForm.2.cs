@@ -566,6 +566,7 @@ namespace NewDiagTool
 			// below appear only after all printers are done.
 			foreach (ManualResetEvent mre in list_of_events) {
 				mre.WaitOne();
+				mre.Close();
 			}
 
 			if (tab_button.Equals("G")) {
