@@ -3,6 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Text;
+using System.IO;
 using Microsoft.Win32;
 
 namespace NewDiagTool
@@ -46,7 +47,7 @@ namespace NewDiagTool
         {
             if (FontListView.SelectedItems.Count > 0)
             {
-                fileName = "C:\\Windows\\Fonts\\" + FontListView.SelectedItems[0].Text;
+                fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), FontListView.SelectedItems[0].Text);
 
                 this.DialogResult = DialogResult.OK;
                 this.Close();
@@ -59,7 +60,7 @@ namespace NewDiagTool
             if (FontListView.SelectedItems.Count > 0)
             {
                 PrivateFontCollection font = new PrivateFontCollection();
-                fileName = "C:\\Windows\\Fonts\\" + FontListView.SelectedItems[0].Text;
+                fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), FontListView.SelectedItems[0].Text);
                 font.AddFontFile(fileName);
 
                 Font drawFont = null;

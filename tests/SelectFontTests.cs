@@ -69,7 +69,7 @@ namespace NewDiagTool.Tests
                 });
                 form.ButtonSelectFont.PerformClick();
                 Assert.Equal(fonts, listed);
-                Assert.Equal("C:\\Windows\\Fonts\\DEJAVUSANS.TTF", selected);
+                Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), "DEJAVUSANS.TTF"), selected);
                 Assert.True(drawn);
                 Assert.Equal(selected, form.LabelStatus.Text);
             }
