@@ -41,6 +41,7 @@ namespace NewDiagTool
                     FontListView.Items.Add(font_desc, font_file, "");
                 }
             }
+            my_key.Close();
         }
 
         private void FontListView_DoubleClick(object sender, EventArgs e)
@@ -125,8 +126,13 @@ namespace NewDiagTool
 
                     // Clears the old sample before the new one is drawn.
                     FontViewPanel.Refresh();
-                    FontViewPanel.CreateGraphics().DrawString("AaBbYyZz", drawFont, drawBrush, drawPoint);
+                    Graphics graphics = FontViewPanel.CreateGraphics();
+                    graphics.DrawString("AaBbYyZz", drawFont, drawBrush, drawPoint);
+                    graphics.Dispose();
+                    drawBrush.Dispose();
+                    drawFont.Dispose();
                 }
+                font.Dispose();
             }
         }
 
