@@ -12,10 +12,6 @@ namespace NewDiagTool.Tests
     {
         static bool DrawnOn(Control panel)
         {
-            // Mono draws what SelectFont draws on the panel's CreateGraphics when that Graphics,
-            // which SelectFont does not dispose, is collected.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             using (Bitmap shot = new Bitmap(panel.Width, panel.Height))
             {
                 using (Graphics g = Graphics.FromImage(shot))
@@ -56,15 +52,9 @@ namespace NewDiagTool.Tests
                     // The dialog is drawn once before the preview, which its first paint would clear.
                     Stopwatch shown = Stopwatch.StartNew();
                     Ui.Wait(() => shown.ElapsedMilliseconds > 500);
-                    // A stale reference on the stack can keep that Graphics from being collected;
-                    // choosing the font again, as a user would, lets the earlier one go.
-                    for (int tries = 0; tries < 5 && !drawn; tries++)
-                    {
-                        list.SelectedItems.Clear();
-                        list.Items.Cast<ListViewItem>().First(item => item.Text == "DEJAVUSANS.TTF").Selected = true;
-                        selected = ((SelectFont)dialog).fileName;
-                        drawn = Ui.Wait(() => DrawnOn(Ui.Find<Panel>(dialog, "FontViewPanel")), 3);
-                    }
+                    list.Items.Cast<ListViewItem>().First(item => item.Text == "DEJAVUSANS.TTF").Selected = true;
+                    selected = ((SelectFont)dialog).fileName;
+                    drawn = Ui.Wait(() => DrawnOn(Ui.Find<Panel>(dialog, "FontViewPanel")));
                     Ui.Call(dialog, "FontListView_DoubleClick", null, EventArgs.Empty);
                 });
                 form.ButtonSelectFont.PerformClick();

@@ -27,10 +27,10 @@ namespace NewDiagTool.Tests
             return (T)parent.Controls.Find(name, true)[0];
         }
 
-        public static bool Wait(Func<bool> done, int seconds = 30)
+        public static bool Wait(Func<bool> done)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!done() && watch.Elapsed.TotalSeconds < seconds)
+            while (!done() && watch.Elapsed.TotalSeconds < 30)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
