@@ -91,12 +91,12 @@ namespace NewDiagTool
                     dcb.Parity = Parser.Parity.None;
                     break;
                 case 1:
-                    // Only odd parity sets fParity; even parity is selected with fParity = 0.
+                    // Odd and even parity set fParity, so that parity errors are checked.
                     dcb.fParity = 1;
                     dcb.Parity = Parser.Parity.Odd;
                     break;
                 case 2:
-                    dcb.fParity = 0;
+                    dcb.fParity = 1;
                     dcb.Parity = Parser.Parity.Even; break;
                 default:
                     dcb.fParity = 0;
