@@ -117,10 +117,11 @@ namespace NewDiagTool
             switch (psRS232Set.bHardwareHs)
             {
                 case 0:
-                    // Sections 0, 1 and 2 give the RTS and DTR control modes for codes 0, 1 and 2;
-                    // unknown codes are handled like code 2.
-                    dcb.fRtsControl = BitVector32.CreateSection(0);
-                    dcb.fDtrControl = BitVector32.CreateSection(0);
+                    // The empty section and sections 1 and 2 give the RTS and DTR control modes for
+                    // codes 0, 1 and 2 (CreateSection takes no maximum below 1); unknown codes are
+                    // handled like code 2.
+                    dcb.fRtsControl = new BitVector32.Section();
+                    dcb.fDtrControl = new BitVector32.Section();
                     dcb.fOutxCtsFlow = 0;
                     dcb.fOutxDsrFlow = 0;
                     break;
