@@ -121,6 +121,9 @@ namespace NewDiagTool
 
         [DllImport("kernel32.dll", SetLastError = true)]
         public static extern void SetLastError(uint dwErrCode);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CancelIoEx(IntPtr hFile, ref NativeOverlapped lpOverlapped);
         #endregion
 
         /// <summary>

@@ -233,6 +233,9 @@ namespace NewDiagTool
 
                 char[] data = new char[RS232_BLOCK];
                 btData = Encoding.Default.GetBytes(data);
+                // btData stays pinned until the read is over, since an overlapped read can fill it
+                // after ReadFile returns.
+                GCHandle pinned = GCHandle.Alloc(btData, GCHandleType.Pinned);
                 if (!Parser.ReadFile(iHandle, btData,
 					(uint)RS232_BLOCK, out dwTransfer, ref osRead))
                 {
@@ -256,14 +259,21 @@ namespace NewDiagTool
                           // Error in the WaitForSingleObject; abort.
                           case Parser.WAIT_TIMEOUT:
                           // A timeout, a failed wait and any other result are all handled alike:
-                          // no bytes are added to the buffer.
+                          // a read still queued is cancelled and its end awaited, so it cannot
+                          // complete into osRead and btData once they are gone, and a byte that
+                          // came meanwhile is kept; a read that never started is not awaited.
                           default:
                           case 0xFFFFFFFF:
                               uint err = (uint)Marshal.GetLastWin32Error();
-                              dwTransfer = 0;
+                              if (!Parser.GetOverlappedResult(iHandle, ref osRead, out dwTransfer,
+                                       Parser.CancelIoEx(iHandle, ref osRead)))
+                              {
+                                  dwTransfer = 0;
+                              }
                               break;
                       }
                 }
+                pinned.Free();
                 // The whole btData array is decoded, but only the first dwTransfer chars are
                 // copied below; with RS232_BLOCK = 1 each read yields at most one byte, so a
                 // multi-byte BIG5 sequence arrives split across calls.
