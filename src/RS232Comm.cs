@@ -309,7 +309,11 @@ namespace NewDiagTool
                           true, false, null);       
 
                  hHandles[0] = osWrite.EventHandle;
-
+                 // pData stays pinned while an overlapped write can still read it; the finally
+                 // below frees it and closes the event on every return.
+                 GCHandle pinned = GCHandle.Alloc(pData, GCHandleType.Pinned);
+                 try
+                 {
                  if (!Parser.WriteFile(iHandle, pData,
                      Length, ref dwTransfer, ref osWrite))
                  {
@@ -347,6 +351,10 @@ namespace NewDiagTool
 
                             default:
                             case 0xffffffff:
+                                // The write is cancelled and its end awaited, so it cannot complete
+                                // into osWrite once this returns.
+                                Parser.GetOverlappedResult(iHandle, ref osWrite, out dwTransfer,
+                                    Parser.CancelIoEx(iHandle, ref osWrite));
                                 return (0);
                         }
                     }
@@ -361,9 +369,13 @@ namespace NewDiagTool
                         return (0);
                 }
 
-                // The event is closed only on this path; every early return above skips it.
-                Parser.CloseHandle(osWrite.EventHandle);
                 return (dwTransfer);
+                 }
+                 finally
+                 {
+                     pinned.Free();
+                     Parser.CloseHandle(osWrite.EventHandle);
+                 }
         }
         private static int RS232_BUFFER_SIZE = 1024 * 64;
         private static int RS232WaitTime = 3000;
