@@ -130,7 +130,7 @@ namespace NewDiagTool
                 {
                     while (true)
                     {
-                        string[] row = Parser.ParseDiscovery(Encoding.ASCII.GetString(udp.Receive(ref from)));
+                        string[] row = Parser.ParseDiscovery(Encoding.GetEncoding("BIG5").GetString(udp.Receive(ref from)));
                         found.Add(new Discovery_Data { row_data = row, _interface = lang.InterfaceStr[3], version = row[4] });
                     }
                 }

@@ -290,10 +290,11 @@ namespace NewDiagTool
         /// <summary>
         /// Sends a request to the printer by its interface (its USB port through RS232Comm, else
         /// TCP to its IP at the PrinterPort setting) and returns the answer's lines before END.
+        /// Both are text in BIG5, as RS232Comm reads it.
         /// </summary>
         public static string SendRequest(Form1.Discovery_Data dd, string request)
         {
-            byte[] bytes = Encoding.ASCII.GetBytes(request);
+            byte[] bytes = Encoding.GetEncoding("BIG5").GetBytes(request);
             if (dd._interface.Equals(Globol.interface_usb))
             {
                 RS232Comm comm = new RS232Comm();
@@ -323,7 +324,7 @@ namespace NewDiagTool
                 client.Connect(dd.row_data[2], int.Parse(Setting("PrinterPort")));
                 NetworkStream stream = client.GetStream();
                 stream.Write(bytes, 0, bytes.Length);
-                return ReadAnswer(stream.ReadByte);
+                return ReadAnswer(new StreamReader(stream, Encoding.GetEncoding("BIG5")).Read);
             }
         }
 

@@ -165,24 +165,25 @@ namespace NewDiagTool
             Parser.SetCommState(hComm, ref dcb);
         }
         /// <summary>
-        /// Resets the ring buffer indexes together with the driver queues so that stale chars are
-        /// not returned after the purge.
+        /// Resets the ring buffer indexes and the decoder together with the driver queues so that
+        /// stale chars are not returned after the purge.
         /// </summary>
         public void ClearRS232Buffer(IntPtr hComm)
         {
             RS232InPtr = RS232OutPtr = RS232Length = 0;
+            big5.Reset();
             RS232WaitTime = 3000;
             Parser.PurgeComm(hComm, PURGE_TXABORT | PURGE_TXCLEAR |
                             PURGE_RXABORT | PURGE_RXCLEAR);
         }
         /// <summary>
-        /// Refills the buffer from the port only when it is empty, so each call costs at most one
-        /// blocking read.
+        /// Refills the buffer from the port only when it is empty. A BIG5 lead byte alone gives no
+        /// char yet, so it reads on until a char comes or a read gets no byte.
         /// </summary>
         bool GetRS232Byte(IntPtr iHandle, ref char Data)
         {
-            if (RS232Length == 0)
-                RS232ReadDataToBuffer(iHandle);
+            while (RS232Length == 0 && RS232ReadDataToBuffer(iHandle))
+                ;
             if (RS232Length != 0)
             {
                 Data = RS232Buffer[RS232OutPtr];
@@ -274,11 +275,11 @@ namespace NewDiagTool
                       }
                 }
                 pinned.Free();
-                // The whole btData array is decoded, but only the first dwTransfer chars are
-                // copied below; with RS232_BLOCK = 1 each read yields at most one byte, so a
-                // multi-byte BIG5 sequence arrives split across calls.
-                data = System.Text.Encoding.GetEncoding("BIG5").GetChars(btData);
-                for(i=0;i<dwTransfer;i++)
+                // With RS232_BLOCK = 1 each read yields at most one byte, so a double-byte BIG5
+                // character arrives split across calls: the decoder keeps its lead byte until the
+                // trail byte comes, and only whole chars are copied below.
+                uint count = (uint)big5.GetChars(btData, 0, (int)dwTransfer, data, 0);
+                for(i=0;i<count;i++)
                 {
                     // The ring buffer never checks RS232Length against RS232_BUFFER_SIZE before
                     // writing, so more than 65536 unread chars would overwrite the oldest ones.
@@ -287,7 +288,7 @@ namespace NewDiagTool
                     if (RS232InPtr >= RS232_BUFFER_SIZE)
                         RS232InPtr = 0;
                 }
-                RS232Length += (int)dwTransfer;
+                RS232Length += (int)count;
                 
                 Parser.CloseHandle(osRead.EventHandle);
                 if (dwTransfer == 0)
@@ -386,10 +387,10 @@ namespace NewDiagTool
         uint RS_INPUT_FILE_LEN = 32768;
 
         /// <summary>
-        /// One byte per ReadFile call keeps each decode to a single byte and dwTransfer no larger
-        /// than the decoded length.
+        /// One byte per ReadFile call, so each decode gives at most one char.
         /// </summary>
         int RS232_BLOCK = 1;
+        Decoder big5 = Encoding.GetEncoding("BIG5").GetDecoder();
         IntPtr iHandle = new IntPtr(); 
         const uint PURGE_TXABORT = 0x1;
         const uint PURGE_RXABORT = 0x2;

@@ -77,10 +77,10 @@ namespace NewDiagTool.Tests
             using (Form1 form = Discovered())
             {
                 Form1.Discovery_Data dd = (Form1.Discovery_Data)form.discover_data["00:1B:82:00:00:02"];
-                Assert.Equal(new[] { "Label-2", "00:1B:82:00:00:02", "127.0.0.2", "TX300", "V1.10" }, dd.row_data);
+                Assert.Equal(new[] { "廠房 Label-2", "00:1B:82:00:00:02", "127.0.0.2", "TX300", "V1.10" }, dd.row_data);
                 Assert.Equal("V1.10", dd.version);
                 Form1.Discovery_Data usb = (Form1.Discovery_Data)form.discover_data["COM7"];
-                Assert.Equal("Label-USB", usb.row_data[0]);
+                Assert.Equal("倉庫 Label-USB", usb.row_data[0]);
                 Assert.Equal(Globol.interface_usb, usb._interface);
                 Assert.Equal("Label-1 (127.0.0.1)", form.all_printers["00:1B:82:00:00:01"]);
             }
@@ -113,7 +113,9 @@ namespace NewDiagTool.Tests
                 Parser._PrinterConfig second = Config(main, "00:1B:82:00:00:02");
                 Assert.Equal(4, second.Speed);
                 Assert.Equal("STANDARD", second.PrintQuality);
-                Assert.Equal("Plant", second.WiFiSSID);
+                Assert.Equal("廠房", second.WiFiSSID);
+                Parser.SendRequest((Form1.Discovery_Data)main.discover_data["00:1B:82:00:00:02"], Parser.WriteRequest("SETCONFIG", second, "W"));
+                Assert.Equal("廠房", Config(main, "00:1B:82:00:00:02").WiFiSSID);
                 Assert.Equal(4, Config(main, "COM7").Speed);
 
                 Ui.WhenShown(f => f.GetType().Name.Contains("MessageBox"), f => f.Close());
@@ -171,9 +173,9 @@ namespace NewDiagTool.Tests
             byte[] request = System.Text.Encoding.ASCII.GetBytes("DISCOVER\nEND\n");
             Assert.Equal((uint)request.Length, comm.RS232SendData(handle, request, (uint)request.Length));
             char[] answer = new char[64];
-            uint length = comm.RS232ReadData(handle, answer, 10);
+            uint length = comm.RS232ReadData(handle, answer, 13);
             Parser.CloseHandle(handle);
-            Assert.Equal("Label-USB\t", new string(answer, 0, (int)length));
+            Assert.Equal("倉庫 Label-USB\t", new string(answer, 0, (int)length));
 
             Form1.Discovery_Data missing = new Form1.Discovery_Data { row_data = new[] { "", "COM9" }, _interface = Globol.interface_usb };
             Assert.Throws<IOException>(() => Parser.SendRequest(missing, "GETCONFIG\nEND\n"));

@@ -2,7 +2,8 @@
 // of a data file: answers the DISCOVER datagram for the network printers, serves each network
 // printer on its own address (127.0.0.x) at the PrinterPort setting, and the USB printer on a
 // pseudo-terminal linked under its port name in the current directory. It keeps each printer's
-// settings, changes them on SETCONFIG, and prints each request it receives.
+// settings, changes them on SETCONFIG, and prints each request it receives. Its text is BIG5, as
+// the printers'.
 // Usage: mono Printers.exe NewDiagTool.exe.config printers.txt
 using System;
 using System.Collections.Generic;
@@ -78,7 +79,7 @@ namespace PrinterStandIn
                 Console.WriteLine("discovery <- " + request);
                 foreach (Printer printer in request == "DISCOVER" ? network : new List<Printer>())
                 {
-                    byte[] answer = Encoding.ASCII.GetBytes(string.Join(data_separ.ToString(), printer.identity));
+                    byte[] answer = Encoding.GetEncoding("BIG5").GetBytes(string.Join(data_separ.ToString(), printer.identity));
                     udp.Send(answer, answer.Length, from);
                 }
             }
@@ -111,7 +112,7 @@ namespace PrinterStandIn
                         printer.settings[line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1);
                     }
                 }
-                return Encoding.ASCII.GetBytes(answer.Append("END\n").ToString());
+                return Encoding.GetEncoding("BIG5").GetBytes(answer.Append("END\n").ToString());
             }
         }
 
@@ -122,7 +123,7 @@ namespace PrinterStandIn
                 using (TcpClient client = listener.AcceptTcpClient())
                 {
                     NetworkStream stream = client.GetStream();
-                    StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                    StreamReader reader = new StreamReader(stream, Encoding.GetEncoding("BIG5"));
                     List<string> lines = new List<string>();
                     string line;
                     while ((line = reader.ReadLine()) != null && line != "END")
@@ -151,9 +152,11 @@ namespace PrinterStandIn
             Console.WriteLine(printer.identity[0] + " on " + printer.identity[2] + " (" + terminal + ")");
             StringBuilder request = new StringBuilder("\n");
             byte[] one = new byte[1];
+            char[] text = new char[1];
+            Decoder big5 = Encoding.GetEncoding("BIG5").GetDecoder();
             while ((long)read(master, one, (IntPtr)1) == 1)
             {
-                request.Append((char)one[0]);
+                request.Append(text, 0, big5.GetChars(one, 0, 1, text, 0));
                 if (request.ToString().EndsWith("\nEND\n"))
                 {
                     List<string> lines = request.ToString().Trim('\n').Split('\n').ToList();
