@@ -165,13 +165,12 @@ namespace NewDiagTool
             Parser.SetCommState(hComm, ref dcb);
         }
         /// <summary>
-        /// Resets the ring buffer indexes and the decoder together with the driver queues so that
-        /// stale chars are not returned after the purge.
+        /// Resets the ring buffer indexes together with the driver queues so that stale chars are
+        /// not returned after the purge.
         /// </summary>
         public void ClearRS232Buffer(IntPtr hComm)
         {
             RS232InPtr = RS232OutPtr = RS232Length = 0;
-            big5.Reset();
             RS232WaitTime = 3000;
             Parser.PurgeComm(hComm, PURGE_TXABORT | PURGE_TXCLEAR |
                             PURGE_RXABORT | PURGE_RXCLEAR);
