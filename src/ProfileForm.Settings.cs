@@ -7,7 +7,6 @@ using System.Management;
 using System.Net.NetworkInformation;
 using System.Threading;
 using System.Net.Sockets;
-using NewDiagTool;
 
 namespace NewDiagTool
 {
@@ -360,9 +359,9 @@ namespace NewDiagTool
 
             // The advanced Wi-Fi button needs edition 108 or later and the advanced permission,
             // and the kcodes module must not be active.
-            bool enable_adv_btn = (PrintConfig.Edition >= 108) ? true : false;
+            bool enable_adv_btn = PrintConfig.Edition >= 108;
             enable_adv_btn &= _have_wifi_advanced_permission;
-            enable_adv_btn &= (Globol._support_kcodes_module) ? false : true;
+            enable_adv_btn &= !Globol._support_kcodes_module;
             process_control_enabled("ButtonWifiAdvanced", enable_adv_btn);
 
             // Older editions and the gainspan module get no raw port field and lose encryption
@@ -524,8 +523,6 @@ namespace NewDiagTool
 			for (int i = 0; i < interface_printer.Length; i++) {
 				SortedList thread_data = new SortedList();
 				Form1.Discovery_Data dd = (Form1.Discovery_Data)discover_data[interface_printer[i]];
-
-				thread_data = new SortedList();
 
 				// Each printer gets its own event, which its worker thread receives through
 				// thread_data.
