@@ -12,7 +12,7 @@ namespace NewDiagTool
         {
             // FILE_FLAG_OVERLAPPED is required because ReadFile and WriteFile below pass a
             // NativeOverlapped and wait on its event.
-            iHandle = Parser.CreateFile(((Parser._RS232S)psRS232Set).PortName,
+            iHandle = Parser.CreateFile(psRS232Set.PortName,
                     Parser.DesiredAccess.GENERIC_WRITE |
                     Parser.DesiredAccess.GENERIC_READ,
                     Parser.ShareMode.FILE_SHARE_READ |
@@ -74,7 +74,7 @@ namespace NewDiagTool
                     dcb.BaudRate = 9600; break;
             }
 
-            switch (((Parser._RS232S)psRS232Set).bByteSize)
+            switch (psRS232Set.bByteSize)
             {
                 case 0:
                     dcb.ByteSize = 7; break;
@@ -84,7 +84,7 @@ namespace NewDiagTool
                     dcb.ByteSize = 8; break;
             }
 
-            switch (((Parser._RS232S)psRS232Set).bParity)
+            switch (psRS232Set.bParity)
             {
                 case 0:
                     dcb.fParity = 0;
@@ -241,7 +241,7 @@ namespace NewDiagTool
                 {
                       // The wait uses RS232WaitTime (3000 ms unless changed), so a call with no
                       // incoming data blocks for up to about 3 seconds before returning false.
-                      dwRes =(uint) Parser.WaitForSingleObject(osRead.EventHandle,
+                      dwRes = Parser.WaitForSingleObject(osRead.EventHandle,
                                   (uint)RS232WaitTime);
                       switch (dwRes)
                       {
@@ -264,7 +264,6 @@ namespace NewDiagTool
                           // came meanwhile is kept; a read that never started is not awaited.
                           default:
                           case 0xFFFFFFFF:
-                              uint err = (uint)Marshal.GetLastWin32Error();
                               if (!Parser.GetOverlappedResult(iHandle, ref osRead, out dwTransfer,
                                        Parser.CancelIoEx(iHandle, ref osRead)))
                               {
@@ -300,7 +299,6 @@ namespace NewDiagTool
  	              uint dwTransfer=0;
                   uint dwRes;
                   NativeOverlapped osWrite = new NativeOverlapped();
-                  Boolean bRetVal = false;
                   IntPtr[] hHandles = new IntPtr[2];                 
                      
                   // Create the overlapped event. Must be closed before exiting
@@ -339,9 +337,6 @@ namespace NewDiagTool
                                 // Length or nothing.
                                 if (Length != dwTransfer)
                                     return (0);
-
-                            
-                                bRetVal = true;
 
                                 break;
                             case Parser.WAIT_OBJECT_0 + 1:
