@@ -28,12 +28,12 @@ namespace NewDiagTool
             ButtonCancel.Text = language_data["Cancel"].ToString();
             // Each value name is a display description and its data is the font file name. Only
             // TrueType entries whose file has no path separator are listed.
-            RegistryKey my_key = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion\\Fonts");
-            string[] font_names = my_key.GetValueNames();
+            RegistryKey fonts_key = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion\\Fonts");
+            string[] font_names = fonts_key.GetValueNames();
             for (int i = 0; i < font_names.Length; i++)
             {
                 string font_desc = font_names[i];
-                string font_file = ((string)my_key.GetValue(font_names[i])).ToUpper();
+                string font_file = ((string)fonts_key.GetValue(font_names[i])).ToUpper();
                 if (font_desc.Contains("TrueType") && !font_file.Contains("\\"))
                 {
                     // The key is the description and the shown text is the upper-cased file name,
@@ -41,7 +41,7 @@ namespace NewDiagTool
                     FontListView.Items.Add(font_desc, font_file, "");
                 }
             }
-            my_key.Close();
+            fonts_key.Close();
         }
 
         private void FontListView_DoubleClick(object sender, EventArgs e)
@@ -60,9 +60,9 @@ namespace NewDiagTool
             // The event also fires when the selection is cleared, leaving no item to preview.
             if (FontListView.SelectedItems.Count > 0)
             {
-                PrivateFontCollection font = new PrivateFontCollection();
+                PrivateFontCollection font_collection = new PrivateFontCollection();
                 fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), FontListView.SelectedItems[0].Text);
-                font.AddFontFile(fileName);
+                font_collection.AddFontFile(fileName);
 
                 Font drawFont = null;
                 bool font_found = true;
@@ -72,7 +72,7 @@ namespace NewDiagTool
                 // still gets a preview.
                 try
                 {
-                    drawFont = new Font(font.Families[0], 25.0f, FontStyle.Regular);
+                    drawFont = new Font(font_collection.Families[0], 25.0f, FontStyle.Regular);
                 }
                 catch
                 {
@@ -84,7 +84,7 @@ namespace NewDiagTool
                     font_found = true;
                     try
                     {
-                        drawFont = new Font(font.Families[0], 25.0f, FontStyle.Bold);
+                        drawFont = new Font(font_collection.Families[0], 25.0f, FontStyle.Bold);
                     }
                     catch
                     {
@@ -97,7 +97,7 @@ namespace NewDiagTool
                     font_found = true;
                     try
                     {
-                        drawFont = new Font(font.Families[0], 25.0f, FontStyle.Italic);
+                        drawFont = new Font(font_collection.Families[0], 25.0f, FontStyle.Italic);
                     }
                     catch
                     {
@@ -110,7 +110,7 @@ namespace NewDiagTool
                     font_found = true;
                     try
                     {
-                        drawFont = new Font(font.Families[0], 25.0f, FontStyle.Bold | FontStyle.Italic);
+                        drawFont = new Font(font_collection.Families[0], 25.0f, FontStyle.Bold | FontStyle.Italic);
                     }
                     catch
                     {
@@ -132,7 +132,7 @@ namespace NewDiagTool
                     drawBrush.Dispose();
                     drawFont.Dispose();
                 }
-                font.Dispose();
+                font_collection.Dispose();
             }
         }
 
