@@ -82,25 +82,25 @@ namespace NewDiagTool
         /// </summary>
         private void check_button()
         {
-            bool flag = true;
+            bool can_calibrate = true;
             // No radio starts checked, so Calibrate stays disabled until one is picked.
             if (!RadioGroupMediaType1.Checked && !RadioGroupMediaType2.Checked && !RadioGroupMediaType3.Checked && !RadioGroupMediaType4.Checked)
             {
-                flag = false;
+                can_calibrate = false;
             }
             else if (EditHeight.Text.Length == 0 && EditGap.Text.Length == 0)
             {
-                flag = true;
+                can_calibrate = true;
             }
             else if (!Parser.IsNumeric(EditHeight.Text))
             {
-                flag = false;
+                can_calibrate = false;
             }
             else if (!Parser.IsNumeric(EditGap.Text))
             {
-                flag = false;
+                can_calibrate = false;
             }
-            ButtonCalib.Enabled = flag;
+            ButtonCalib.Enabled = can_calibrate;
         }
 
         protected override void Dispose(bool disposing)
