@@ -276,7 +276,7 @@ namespace NewDiagTool
                 // With RS232_BLOCK = 1 each read yields at most one byte, so a double-byte BIG5
                 // character arrives split across calls: the decoder keeps its lead byte until the
                 // trail byte comes, and only whole chars are copied below.
-                uint count = (uint)big5.GetChars(btData, 0, (int)dwTransfer, data, 0);
+                int count = big5.GetChars(btData, 0, (int)dwTransfer, data, 0);
                 for(i=0;i<count;i++)
                 {
                     // The ring buffer never checks RS232Length against RS232_BUFFER_SIZE before
@@ -286,7 +286,7 @@ namespace NewDiagTool
                     if (RS232InPtr >= RS232_BUFFER_SIZE)
                         RS232InPtr = 0;
                 }
-                RS232Length += (int)count;
+                RS232Length += count;
                 
                 Parser.CloseHandle(osRead.EventHandle);
                 if (dwTransfer == 0)
